@@ -181,7 +181,7 @@ namespace Karateci
             foreach (var m in all) ok |= PatchOne(m, postfix, prefix);
             return ok;
         }
-        public static bool PatchOne(MethodBase target, string postfix, string prefix)
+        public static bool PatchOne(MethodBase target, string postfix, string prefix = null)
         {
             try
             {
