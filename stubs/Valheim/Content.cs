@@ -78,10 +78,10 @@ public class Content
         ragsShared.m_setSize = 2;
         ragsShared.m_setStatusEffect = ScriptableObject.CreateInstance(typeof(SE_Stats)) as StatusEffect;
         ((SkinnedMeshRenderer)Child(rags, "attach_skin").AddComponent(typeof(SkinnedMeshRenderer))).sharedMaterial = ragsMat;
-        Armor("HelmetBronze", ItemType.Helmet, 8f, 2f, 4);
-        Armor("HelmetIron", ItemType.Helmet, 10f, 2f, 3);
-        Armor("ArmorBronzeChest", ItemType.Chest, 8f, 2f, 4);
+        Armor("HelmetIron", ItemType.Helmet, 12f, 1f, 3);
+        Armor("HelmetBronze", ItemType.Helmet, 8f, 3f, 4);
         Armor("ArmorIronChest", ItemType.Chest, 14f, 2f, 4);
+        Armor("ArmorBronzeChest", ItemType.Chest, 8f, 2f, 4);
         Armor("ArmorIronLegs", ItemType.Legs, 14f, 2f, 2);
         Armor("Wood", ItemType.Material, 50f, 0f, 1);
 
