@@ -123,7 +123,7 @@ public class HitData
     [Serializable]
     public struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_chop, m_pickaxe, m_fire, m_frost, m_lightning, m_poison, m_spirit;
+        public float m_damage, m_blunt, m_slash, m_pierce, m_fire;
     }
 }
 
@@ -213,7 +213,6 @@ public class Player : Humanoid
 public class MonsterAI : MonoBehaviour
 {
     public EffectList m_alertedEffects = new EffectList();
-    public EffectList m_idleSound = new EffectList();
 }
 
 public class ZNetView : MonoBehaviour
