@@ -115,8 +115,9 @@ public class Content
         return go;
     }
 
-    public static ItemDrop.ItemData.SharedData Shared(GameObject item) =>
-        ((ItemDrop)item.GetComponent(typeof(ItemDrop))).m_itemData.m_shared;
+    public static ItemDrop.ItemData Data(GameObject item) => ((ItemDrop)item.GetComponent(typeof(ItemDrop))).m_itemData;
+
+    public static ItemDrop.ItemData.SharedData Shared(GameObject item) => Data(item).m_shared;
 
     private static Texture2D Texture(Color32 color)
     {

@@ -111,7 +111,7 @@ public static class Program
         Frames(1f);
         foreach (var item in hum.m_defaultItems)
         {
-            var weapon = ((ItemDrop)item.GetComponent(typeof(ItemDrop))).m_itemData;
+            var weapon = Content.Data(item);
             var attack = weapon.m_shared.m_attack;
             bool started = attack.Start(hum, weapon);
             Frames(0.5f);
@@ -132,7 +132,7 @@ public static class Program
         Player.m_localPlayer = player;
         int before = SE_Rested.CalculateComfortLevel(player);
         var loot = Object.Instantiate(drop.m_prefab, new Vector3(10f, 0f, 11f), Quaternion.identity);
-        player.m_legItem = ((ItemDrop)loot.GetComponent(typeof(ItemDrop))).m_itemData;
+        player.m_legItem = Content.Data(loot);
         Console.WriteLine("-- comfort " + before + ", wearing " + player.m_legItem.m_shared.m_name + ": "
             + SE_Rested.CalculateComfortLevel(player));
     }

@@ -87,7 +87,7 @@ namespace GiantHoca.Tests
         public float Speed(float body) => body * Anim.transform.lossyScale.y;
 
         public ItemDrop.ItemData Weapon(string itemName) =>
-            ((ItemDrop)Humanoid.m_defaultItems.First(i => i.name == itemName).GetComponent(typeof(ItemDrop))).m_itemData;
+            Content.Data(Humanoid.m_defaultItems.First(i => i.name == itemName));
     }
 
     /// <summary>

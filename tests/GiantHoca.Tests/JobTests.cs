@@ -221,7 +221,7 @@ namespace GiantHoca.Tests
         {
             var player = (Player)Object.Instantiate(g.Prefab("Player"), new Vector3(0f, 0f, 0f), Quaternion.identity).GetComponent(typeof(Player));
             var drop = ((CharacterDrop)g.Prefab("CynoFen").GetComponent(typeof(CharacterDrop))).m_drops[0].m_prefab;
-            var don = ((ItemDrop)Object.Instantiate(drop, new Vector3(0f, 0f, 0f), Quaternion.identity).GetComponent(typeof(ItemDrop))).m_itemData;
+            var don = Content.Data(Object.Instantiate(drop, new Vector3(0f, 0f, 0f), Quaternion.identity));
             var keep = Player.m_localPlayer;
             try
             {
@@ -229,7 +229,7 @@ namespace GiantHoca.Tests
                 Assert.Equal(1, SE_Rested.CalculateComfortLevel(player));
                 player.m_legItem = don;
                 Assert.Equal(1 + 3, SE_Rested.CalculateComfortLevel(player));   // DonKonforBonusu 3,9 truncated
-                player.m_legItem = ((ItemDrop)g.Prefab("ArmorRagsLegs").GetComponent(typeof(ItemDrop))).m_itemData;
+                player.m_legItem = Content.Data(g.Prefab("ArmorRagsLegs"));
                 Assert.Equal(1, SE_Rested.CalculateComfortLevel(player));
                 player.m_legItem = don;
                 Player.m_localPlayer = null;

@@ -129,7 +129,7 @@ namespace GiantHoca.Tests
             Assert.Equal("idle", mob.Clip);
 
             var troll = (Humanoid)UnityEngine.Object.Instantiate(g.Prefab("Troll"), new Vector3(2f, 0f, 0f), Quaternion.identity).GetComponent(typeof(Humanoid));
-            var punch = ((ItemDrop)troll.m_defaultItems[0].GetComponent(typeof(ItemDrop))).m_itemData;
+            var punch = Content.Data(troll.m_defaultItems[0]);
             Assert.True(punch.m_shared.m_attack.Start(troll, punch));
             punch.m_shared.m_attack.OnAttackTrigger();
             Program.Frames(0.3f);
