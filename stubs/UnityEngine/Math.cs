@@ -80,62 +80,41 @@ namespace UnityEngine
 
     public struct Matrix4x4
     {
-        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+        /// <summary>Row-major; every matrix here is made by identity, TRS or a product.</summary>
+        private float[] m;
 
-        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
+        public static Matrix4x4 identity => Scale(Vector3.one);
 
-        private float this[int r, int c]
-        {
-            get
-            {
-                switch (r * 4 + c)
-                {
-                    case 0: return m00; case 1: return m01; case 2: return m02; case 3: return m03;
-                    case 4: return m10; case 5: return m11; case 6: return m12; case 7: return m13;
-                    case 8: return m20; case 9: return m21; case 10: return m22; case 11: return m23;
-                    case 12: return m30; case 13: return m31; case 14: return m32; default: return m33;
-                }
-            }
-            set
-            {
-                switch (r * 4 + c)
-                {
-                    case 0: m00 = value; break; case 1: m01 = value; break; case 2: m02 = value; break; case 3: m03 = value; break;
-                    case 4: m10 = value; break; case 5: m11 = value; break; case 6: m12 = value; break; case 7: m13 = value; break;
-                    case 8: m20 = value; break; case 9: m21 = value; break; case 10: m22 = value; break; case 11: m23 = value; break;
-                    case 12: m30 = value; break; case 13: m31 = value; break; case 14: m32 = value; break; default: m33 = value; break;
-                }
-            }
-        }
+        private static Matrix4x4 Scale(Vector3 s) => new Matrix4x4
+            { m = new[] { s.x, 0f, 0f, 0f, 0f, s.y, 0f, 0f, 0f, 0f, s.z, 0f, 0f, 0f, 0f, 1f } };
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
-            var m = new Matrix4x4();
+            var m = new float[16];
             for (int r = 0; r < 4; r++)
                 for (int c = 0; c < 4; c++)
-                    m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
-            return m;
+                    for (int k = 0; k < 4; k++) m[r * 4 + c] += a.m[r * 4 + k] * b.m[k * 4 + c];
+            return new Matrix4x4 { m = m };
         }
 
         /// <summary>Translation times rotation times scale.</summary>
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             var m = identity;
-            var cols = new[] { q * new Vector3(s.x, 0f, 0f), q * new Vector3(0f, s.y, 0f), q * new Vector3(0f, 0f, s.z) };
-            for (int c = 0; c < 3; c++) { m[0, c] = cols[c].x; m[1, c] = cols[c].y; m[2, c] = cols[c].z; }
-            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
+            var cols = new[] { q * new Vector3(s.x, 0f, 0f), q * new Vector3(0f, s.y, 0f), q * new Vector3(0f, 0f, s.z), pos };
+            for (int c = 0; c < 4; c++) { m.m[c] = cols[c].x; m.m[4 + c] = cols[c].y; m.m[8 + c] = cols[c].z; }
             return m;
         }
 
         internal static Matrix4x4 InverseTRS(Vector3 pos, Quaternion q, Vector3 s) =>
-            TRS(new Vector3(0f, 0f, 0f), Quaternion.identity, new Vector3(1f / s.x, 1f / s.y, 1f / s.z))
+            Scale(new Vector3(1f / s.x, 1f / s.y, 1f / s.z))
             * TRS(new Vector3(0f, 0f, 0f), Quaternion.Inverse(q), Vector3.one)
             * TRS(new Vector3(-pos.x, -pos.y, -pos.z), Quaternion.identity, Vector3.one);
 
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z + m03,
-            m10 * p.x + m11 * p.y + m12 * p.z + m13,
-            m20 * p.x + m21 * p.y + m22 * p.z + m23);
+            m[0] * p.x + m[1] * p.y + m[2] * p.z + m[3],
+            m[4] * p.x + m[5] * p.y + m[6] * p.z + m[7],
+            m[8] * p.x + m[9] * p.y + m[10] * p.z + m[11]);
     }
 
     public struct Rect
