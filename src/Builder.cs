@@ -219,16 +219,16 @@ namespace Karateci
                 if (drop == null) continue;
                 var sh = ValheimReflection.GetFieldOrPropertyValue(ValheimReflection.GetFieldOrPropertyValue(drop, "m_itemData"), "m_shared");
                 if (sh == null) continue;
-                var types = Convert.ToString(ValheimReflection.GetFieldOrPropertyValue(sh, "m_itemType"));
-                if (types != "Helmet" && types != "Chest" && types != "Legs") continue;
+                var type = Convert.ToString(ValheimReflection.GetFieldOrPropertyValue(sh, "m_itemType"));
+                if (type != "Helmet" && type != "Chest" && type != "Legs") continue;
                 // Armor at full upgrade is m_armor plus m_armorPerLevel for each level above 1.
                 // For example, armor 10, per level 2 and max quality 4 give 16.
-                float lvl = ValheimReflection.GetFloatField(sh, "m_armor") + ValheimReflection.GetFloatField(sh, "m_armorPerLevel") *
+                float maxArmor = ValheimReflection.GetFloatField(sh, "m_armor") + ValheimReflection.GetFloatField(sh, "m_armorPerLevel") *
                             Math.Max(0, Convert.ToInt32(ValheimReflection.GetFieldOrPropertyValue(sh, "m_maxQuality")) - 1);
                 float cur;
                 // A missing slot leaves cur at 0, so only positive armor values are recorded.
-                best.TryGetValue(types, out cur);
-                if (lvl > cur) best[types] = lvl;
+                best.TryGetValue(type, out cur);
+                if (maxArmor > cur) best[type] = maxArmor;
             }
             var sum = best.Values.Sum();
             // With no armor pieces in the list, the current value is kept.
@@ -501,13 +501,13 @@ namespace Karateci
             // Troll'ün KENDİ Animator'ü (controller + parametreler aynı -> animasyon bozulmaz)
             var aniT = ValheimReflection.AnyType("UnityEngine.Animator");
             var trollAnim = troll.GetComponentsInChildren(aniT, true).FirstOrDefault();
-            var antor = vis.AddComponent(aniT);
+            var animator = vis.AddComponent(aniT);
             if (trollAnim != null)
-                CopyProps(trollAnim, antor, "runtimeAnimatorController", "updateMode", "speed");
-            SetProp(antor, "applyRootMotion", false);
+                CopyProps(trollAnim, animator, "runtimeAnimatorController", "updateMode", "speed");
+            SetProp(animator, "applyRootMotion", false);
             // Culling mode 0 keeps animating while off screen, and with root motion off the
             // animation does not move the body.
-            SetProp(antor, "cullingMode", 0);
+            SetProp(animator, "cullingMode", 0);
 
             // Troll'ün animasyon olayları
             Component evt = null;
@@ -541,15 +541,15 @@ namespace Karateci
             // Koşu hızı: insan (draugr) hızı * boy oranı; en fazla 2.2x
             if (draugr)
             {
-                var huh = draugr.GetComponent(ValheimReflection.GetGameType("Humanoid"));
+                var draugrHum = draugr.GetComponent(ValheimReflection.GetGameType("Humanoid"));
                 // Speed scale is h / 2, capped at 2.2: 4.0 m gives 2.0 and 6.3 m gives 2.2. Only
                 // fields the draugr has are changed, and the rest keep the troll's values. Turn
                 // speeds become 0.7 times the draugr's.
                 float mult = Math.Min(2.2f, h / 2f);
                 foreach (var fn in new[] { "m_walkSpeed", "m_speed", "m_runSpeed" })
-                    if (ValheimReflection.Has(huh, fn)) ValheimReflection.SetFieldValue(hum, fn, ValheimReflection.GetFloatField(huh, fn) * mult);
+                    if (ValheimReflection.Has(draugrHum, fn)) ValheimReflection.SetFieldValue(hum, fn, ValheimReflection.GetFloatField(draugrHum, fn) * mult);
                 foreach (var fn in new[] { "m_turnSpeed", "m_runTurnSpeed" })
-                    if (ValheimReflection.Has(huh, fn)) ValheimReflection.SetFieldValue(hum, fn, ValheimReflection.GetFloatField(huh, fn) * 0.7f);
+                    if (ValheimReflection.Has(draugrHum, fn)) ValheimReflection.SetFieldValue(hum, fn, ValheimReflection.GetFloatField(draugrHum, fn) * 0.7f);
             }
 
             // efektleri Player'ınkilerle değiştir (ragdoll/ceset efektleri çıkarılır)
@@ -852,9 +852,9 @@ namespace Karateci
                 ValheimReflection.SetFieldValue(mine, "m_requiredGlobalKey", string.Empty);
                 ValheimReflection.SetFieldValue(mine, "m_minLevel", 1);
                 ValheimReflection.SetFieldValue(mine, "m_maxLevel", 2);
-                var spw2 = ValheimReflection.NewList(ValheimReflection.FType(ev, "m_spawn"));
-                spw2.Add(mine);
-                ValheimReflection.SetFieldValue(ev, "m_spawn", spw2);
+                var raidSpawns = ValheimReflection.NewList(ValheimReflection.FType(ev, "m_spawn"));
+                raidSpawns.Add(mine);
+                ValheimReflection.SetFieldValue(ev, "m_spawn", raidSpawns);
                 raidEvent = ev;
             }
             events.Add(raidEvent);

@@ -137,7 +137,7 @@ namespace Karateci
                 float spd = (d.magnitude / dt) / Math.Max(0.1f, transform.lossyScale.y);
                 // Caps spikes such as teleports at 20, then eases toward the target. At 60 fps
                 // each frame moves about 8/60 ≈ 0.13 of the gap.
-                speed += (Mathf01(spd) - speed) * Math.Min(1f, dt * 8f);
+                speed += (CapSpeed(spd) - speed) * Math.Min(1f, dt * 8f);
 
                 string want; float rate;
                 // Below 0.3 the creature idles. Below 3.4 it walks at speed/1.5, clamped to
@@ -231,7 +231,7 @@ namespace Karateci
         /// <summary>
         /// Caps only the upper end, at 20.
         /// </summary>
-        private static float Mathf01(float v) { return v > 20f ? 20f : v; }
+        private static float CapSpeed(float v) { return v > 20f ? 20f : v; }
         private static float Clamp(float v, float a, float b) { return v < a ? a : (v > b ? b : v); }
 
         /// <summary>
