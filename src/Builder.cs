@@ -442,7 +442,7 @@ namespace Karateci
         static void BuildCreature(GameObject troll, GameObject draugr, GameObject player)
         {
             EnsureHolder();
-            creature = new GameObject("CynoFen");
+            creature = new GameObject(MobPrefab);
             creature.transform.SetParent(holder.transform, false);
             creature.layer = troll.layer;
 
@@ -514,7 +514,7 @@ namespace Karateci
             foreach (var c in troll.GetComponentsInChildren(ValheimReflection.GetGameType("CharacterAnimEvent"), true)) { evt = c; break; }
 
             // ModelData iskeleti üzerine kemik modeli + KarateAnim animasyonları
-            BuildVisual(vis, trollMat, trollLayer, h / 1.902f, out Transform head);
+            BuildVisual(vis, trollMat, trollLayer, h / ModelData.ModelHeight, out Transform head);
 
             if (evt != null)
             {
@@ -534,7 +534,7 @@ namespace Karateci
             float baseHp = ValheimReflection.GetFloatField(hum, "m_health");
             // A troll with 600 health and a multiplier of 3 gets 1800.
             ValheimReflection.SetFieldValue(hum, "m_health", baseHp * C("CanCarpaniTrolle"));
-            ValheimReflection.SetFieldValue(hum, "m_name", "CynoFen");
+            ValheimReflection.SetFieldValue(hum, "m_name", MobName);
             ValheimReflection.SetFieldValue(hum, "m_eye", eyeGo.transform);
             if (ValheimReflection.Has(hum, "m_head")) ValheimReflection.SetFieldValue(hum, "m_head", head);
 
@@ -753,7 +753,7 @@ namespace Karateci
                 }
                 if (src == null) return;
                 var s = ValheimReflection.Call(src, "Clone");
-                ValheimReflection.SetFieldValue(s, "m_name", "CynoFen");
+                ValheimReflection.SetFieldValue(s, "m_name", MobName);
                 ValheimReflection.SetFieldValue(s, "m_enabled", true);
                 ValheimReflection.SetFieldValue(s, "m_prefab", creature);
                 // Meadows is left out here, unlike the raid.
@@ -840,7 +840,7 @@ namespace Karateci
                 // CynoFen.
                 var origSpawn = ((IList)ValheimReflection.GetFieldOrPropertyValue(src, "m_spawn"))[0];
                 var mine = ValheimReflection.Call(origSpawn, "Clone");
-                ValheimReflection.SetFieldValue(mine, "m_name", "CynoFen");
+                ValheimReflection.SetFieldValue(mine, "m_name", MobName);
                 ValheimReflection.SetFieldValue(mine, "m_prefab", creature);
                 ValheimReflection.SetFieldValue(mine, "m_enabled", true);
                 ValheimReflection.SetFieldValue(mine, "m_biome", Biomes("Meadows", "BlackForest", "Swamp", "Mountain", "Plains",
