@@ -446,7 +446,6 @@ namespace Karateci
             creature.transform.SetParent(holder.transform, false);
             creature.layer = troll.layer;
 
-            var src = troll;
             // Read by CopyComp and cleared again at the end of the build.
             srcRootForCopy = troll.transform;
 
@@ -458,7 +457,7 @@ namespace Karateci
 
             var rbT = ValheimReflection.AnyType("UnityEngine.Rigidbody");
             var rb = GetOrAdd(creature, rbT);
-            CopyProps(src.GetComponent(rbT), rb, "mass", "drag", "angularDrag", "linearDamping",
+            CopyProps(troll.GetComponent(rbT), rb, "mass", "drag", "angularDrag", "linearDamping",
                 "angularDamping", "useGravity", "isKinematic", "constraints", "interpolation",
                 "collisionDetectionMode", "maxDepenetrationVelocity");
 
@@ -475,7 +474,7 @@ namespace Karateci
             Plugin.Log("Troll boyu " + trollH.ToString("0.0") + " m -> CynoFen boyu " + h.ToString("0.0") + " m");
 
             var cap = GetOrAdd(creature, capT);
-            CopyProps(src.GetComponent(capT), cap, "sharedMaterial");
+            CopyProps(troll.GetComponent(capT), cap, "sharedMaterial");
             // Direction 1 is the Y axis, and the centre at half height puts the capsule's bottom
             // at the root.
             SetProp(cap, "direction", 1);
@@ -492,7 +491,7 @@ namespace Karateci
             int trollLayer = troll.layer;
             foreach (var r in troll.GetComponentsInChildren(typeof(Renderer), true))
                 if (r is SkinnedMeshRenderer && ((Renderer)r).sharedMaterial)
-                { trollMat = (Material)((Renderer)r).sharedMaterial; trollLayer = ((Renderer)r).gameObject.layer; break; }
+                { trollMat = ((Renderer)r).sharedMaterial; trollLayer = ((Renderer)r).gameObject.layer; break; }
 
             var vis = new GameObject("Visual");
             vis.layer = trollLayer;
@@ -632,7 +631,7 @@ namespace Karateci
                 throw new System.Exception("Troll materyali bulunamadı");
             mat.name = "KarateciMat";
             mat.hideFlags = HideFlags.DontUnloadUnusedAsset;
-            ((Renderer)smr).sharedMaterial = mat;
+            smr.sharedMaterial = mat;
             smr.sharedMesh = ModelData.mesh;
             smr.bones = bt;
             smr.rootBone = bt[0];
@@ -782,7 +781,7 @@ namespace Karateci
                 // loads.
                 var go = new GameObject("KarateciSpawnList");
                 GameObject.DontDestroyOnLoad(go);
-                spawnList = (Component)go.AddComponent(ValheimReflection.GetGameType("SpawnSystemList"));
+                spawnList = go.AddComponent(ValheimReflection.GetGameType("SpawnSystemList"));
                 var ml = ValheimReflection.NewList(ValheimReflection.FType(spawnList, "m_spawners"));
                 ml.Add(s);
                 ValheimReflection.SetFieldValue(spawnList, "m_spawners", ml);
